@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
+using System.Net.Http;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
@@ -54,8 +56,19 @@ namespace SevenDaysModule
 
         public void Update()
         {
-            var arguments = $"+force_install_dir {settings.Server.SteamCMDPath} +login anonymous +app_update 294420 validate +quit";
-            Process.Start("steamcmd", arguments).WaitForExit();
+            var path = settings.Server.SteamCMDPath;
+            var beta = settings.Updates.UseExperimentalBeta ? " -beta latest_experimental" : "";
+            Process.Start("steamcmd", $"+force_install_dir {path} +login anonymous +app_update 294420{beta} validate +quit").WaitForExit();
+            if (!settings.Updates.InstallUMod)
+            {
+                return;
+            }
+
+            using var http = new HttpClient();
+            ZipFile.ExtractToDirectory(http.GetStreamAsync(settings.Updates.UModDownloadURL).Result, path, true);
+            var compiler = Path.Combine(path, new Uri(settings.Updates.UModCompilerURL).Segments.Last());
+            File.WriteAllBytes(compiler, http.GetByteArrayAsync(settings.Updates.UModCompilerURL).Result);
+            File.SetUnixFileMode(compiler, File.GetUnixFileMode(compiler) | UnixFileMode.UserExecute | UnixFileMode.GroupExecute | UnixFileMode.OtherExecute);
         }
 
         public void Start()

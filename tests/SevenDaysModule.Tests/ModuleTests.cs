@@ -1,9 +1,13 @@
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
+using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Xml.Linq;
 using ModuleShared;
 using Xunit;
@@ -121,15 +125,54 @@ namespace SevenDaysModule.Tests
             Assert.Throws<SocketException>(() => host.Join("Steam_1 Alice"));
         }
 
-        [Fact]
-        public void UpdateInstallsThePublicBranchIntoSteamCMDPath()
+        [Theory]
+        [InlineData(false, "public")]
+        [InlineData(true, "latest_experimental")]
+        public void UpdateInstallsTheChosenBranchIntoSteamCMDPath(bool useExperimentalBeta, string branch)
         {
-            using var host = new TestHost();
+            using var host = new TestHost(settings => settings.Updates.UseExperimentalBeta = useExperimentalBeta);
 
             var manifest = File.ReadAllText(Path.Combine(host.InstallPath, "steamapps", "appmanifest_294420.acf"));
 
-            Assert.Contains("\"BetaKey\"\t\t\"public\"", manifest);
+            Assert.Contains($"\"BetaKey\"\t\t\"{branch}\"", manifest);
             Assert.True(File.Exists(Path.Combine(host.InstallPath, "7DaysToDieServer.x86_64")));
+        }
+
+        [Fact]
+        public void UpdateInstallsUModFromItsURLsOverWhatIsThere()
+        {
+            var zip = new MemoryStream();
+            using (var archive = new ZipArchive(zip, ZipArchiveMode.Create, true))
+            {
+                using var writer = new StreamWriter(archive.CreateEntry("7DaysToDieServer_Data/Managed/uMod.dll").Open());
+                writer.Write("umod");
+            }
+
+            var url = $"http://127.0.0.1:{TestHost.FreePort()}/";
+            using var listener = new HttpListener { Prefixes = { url } };
+            listener.Start();
+            Task.Run(() =>
+            {
+                while (true)
+                {
+                    var context = listener.GetContext();
+                    context.Response.Close(context.Request.Url.AbsolutePath == "/download" ? zip.ToArray() : Encoding.UTF8.GetBytes("compiler"), false);
+                }
+            });
+
+            using var host = new TestHost(settings =>
+            {
+                settings.Updates.InstallUMod = true;
+                settings.Updates.UModDownloadURL = $"{url}download";
+                settings.Updates.UModCompilerURL = $"{url}files/Compiler.x86_x64";
+            });
+            host.Plugin.App.Update();
+
+            Assert.Equal("umod", File.ReadAllText(Path.Combine(host.InstallPath, "7DaysToDieServer_Data/Managed/uMod.dll")));
+            var compiler = Path.Combine(host.InstallPath, "Compiler.x86_x64");
+            Assert.Equal("compiler", File.ReadAllText(compiler));
+            Assert.True(File.GetUnixFileMode(compiler).HasFlag(UnixFileMode.UserExecute));
+            host.Start();
         }
     }
 }

@@ -68,7 +68,7 @@ namespace SevenDaysModule.Tests
             Directory.Delete(folder, true);
         }
 
-        private static int FreePort()
+        public static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
