@@ -58,7 +58,7 @@ namespace SevenDaysModule
         {
             var path = settings.Server.SteamCMDPath;
             var beta = settings.Updates.UseExperimentalBeta ? " -beta latest_experimental" : "";
-            Process.Start("steamcmd", $"+force_install_dir {path} +login anonymous +app_update 294420{beta} validate +quit").WaitForExit();
+            Process.Start("steamcmd", $"+force_install_dir \"{path}\" +login anonymous +app_update 294420{beta} validate +quit").WaitForExit();
             if (!settings.Updates.InstallUMod)
             {
                 return;
