@@ -51,6 +51,11 @@ namespace SevenDaysModule
 
         public void WriteLine(string line)
         {
+            if (server == null || server.HasExited)
+            {
+                return;
+            }
+
             server.StandardInput.WriteLine(line);
         }
 

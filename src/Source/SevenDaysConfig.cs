@@ -106,8 +106,8 @@ namespace SevenDaysModule
             public enum LandDecay
             {
                 Linear = 0,
-                Exponential = 2,
-                FullProtection = 3
+                Exponential = 1,
+                FullProtection = 2
             }
 
             public enum ServerVisibilityModes

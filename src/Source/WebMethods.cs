@@ -30,7 +30,7 @@ namespace SevenDaysModule
                 return;
             }
 
-            app.WriteLine($"ban {user.SessionID}");
+            app.WriteLine($"ban add {user.SessionID} 100 years");
         }
 
         [JSONMethod]

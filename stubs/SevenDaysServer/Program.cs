@@ -84,7 +84,8 @@ string line;
 while ((line = Console.ReadLine()) != null && line.Trim() != "shutdown")
 {
     var words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-    if (words.Length == 2 && (words[0] == "kick" || words[0] == "ban") && int.TryParse(words[1], out var id))
+    var target = words.Length == 2 && words[0] == "kick" ? words[1] : words.Length == 5 && words[0] == "ban" && words[1] == "add" ? words[2] : null;
+    if (int.TryParse(target, out var id))
     {
         lock (players)
         {

@@ -62,6 +62,7 @@ namespace SevenDaysModule.Tests
             {
                 settings.Server.ServerName = "Zed Land";
                 settings.Server.GameDifficulty = SevenDaysConfig.ServerConfig.GameDifficultySetting.Hard;
+                settings.Server.LandClaimDecayMode = SevenDaysConfig.ServerConfig.LandDecay.Exponential;
                 settings.Server.CustomTelnetPassword = customTelnetPassword;
             });
             host.Start();
@@ -71,6 +72,7 @@ namespace SevenDaysModule.Tests
             Assert.Equal(typeof(SevenDaysConfig.ServerConfig).GetFields().Length, properties.Count);
             Assert.Equal("Zed Land", properties["ServerName"]);
             Assert.Equal("3", properties["GameDifficulty"]);
+            Assert.Equal("1", properties["LandClaimDecayMode"]);
             Assert.Equal("Navezgane", properties["GameWorld"]);
             Assert.Equal("NorthAmericaEast", properties["Region"]);
             Assert.Equal("true", properties["EACEnabled"]);
@@ -97,6 +99,7 @@ namespace SevenDaysModule.Tests
         public void ConsoleReachesTheServerAndGarbageIsSuppressedWhenOn(bool suppressGarbage)
         {
             using var host = new TestHost(settings => settings.Server.SuppressGarbage = suppressGarbage);
+            host.Plugin.App.WriteLine("hello");
             host.Start();
 
             host.Plugin.App.WriteLine("hello");
@@ -121,6 +124,7 @@ namespace SevenDaysModule.Tests
             TestHost.WaitFor(() => !host.Plugin.App.Users.Any());
             Thread.Sleep(1000);
             Assert.Equal(restartOnFailure ? 2 : 1, host.Count("GameServer.Init successful"));
+            host.Plugin.App.WriteLine("hello");
             host.Plugin.App.Stop();
             Assert.Throws<SocketException>(() => host.Join("Steam_1 Alice"));
         }
