@@ -23,7 +23,7 @@ namespace SevenDaysModule
         [RequiresPermissions(InGameActionsPermissions.BanPlayer)]
         public void BanUserByID(string ID)
         {
-            var user = app.Users.Where(u => u.Id == ID).FirstOrDefault(); ;
+            var user = app.Users.Where(u => u.Id == ID).FirstOrDefault();
 
             if (user == null)
             {
