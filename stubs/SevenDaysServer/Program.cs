@@ -84,7 +84,12 @@ string line;
 while ((line = Console.ReadLine()) != null && line.Trim() != "shutdown")
 {
     var words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-    var target = words.Length == 2 && words[0] == "kick" ? words[1] : words.Length == 5 && words[0] == "ban" && words[1] == "add" ? words[2] : null;
+    var target = words switch
+    {
+        ["kick", var entity] => entity,
+        ["ban", "add", var entity, _, _] => entity,
+        _ => null,
+    };
     if (int.TryParse(target, out var id))
     {
         lock (players)
